@@ -25,6 +25,26 @@ public sealed class GameSetup
         file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "My Games", "Path of Exile", "production_Config.ini");
     }
 
+    /// <summary>Reads the options file again when it changed since the last read: every key=value line.</summary>
+    public void Refresh()
+    {
+        try
+        {
+            DateTime written = File.GetLastWriteTimeUtc(file);
+            if (written == stamp) { return; }
+            values.Clear();
+            Found = false;
+            foreach (string line in File.ReadLines(file))
+            {
+                int eq = line.IndexOf('=');
+                if (eq > 0) { values[line[..eq].Trim()] = line[(eq + 1)..].Trim(); }
+            }
+            stamp = written;
+            Found = true;
+        }
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException) { values.Clear(); }
+    }
+
     /// <summary>True when the game's options file exists and was read.</summary>
     public bool Found { get; private set; }
 
