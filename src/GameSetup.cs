@@ -33,7 +33,6 @@ public sealed class GameSetup
             DateTime written = File.GetLastWriteTimeUtc(file);
             if (written == stamp) { return; }
             values.Clear();
-            Found = false;
             foreach (string line in File.ReadLines(file))
             {
                 int eq = line.IndexOf('=');
@@ -42,7 +41,7 @@ public sealed class GameSetup
             stamp = written;
             Found = true;
         }
-        catch (Exception e) when (e is IOException or UnauthorizedAccessException) { values.Clear(); }
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException) { values.Clear(); Found = false; }
     }
 
     /// <summary>True when the game's options file exists and was read.</summary>

@@ -23,9 +23,9 @@ public sealed class GameTests : IDisposable
 
     string Options(string text)
     {
-        string folder = Directory.CreateDirectory(Path.Combine(home, "Documents", "My Games", "Path of Exile")).FullName;
-        File.WriteAllText(Path.Combine(folder, "production_Config.ini"), text);
-        return Path.Combine(folder, "production_Config.ini");
+        string file = Path.Combine(Directory.CreateDirectory(Path.Combine(home, "Documents", "My Games", "Path of Exile")).FullName, "production_Config.ini");
+        File.WriteAllText(file, text);
+        return file;
     }
 
     static string Game(string folder)
