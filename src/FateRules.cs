@@ -339,7 +339,7 @@ static class FateRules
         foreach (var g in rated.GroupBy(c => c.Fate))
             BossHeldMost[g.Key] = Math.Max(BossHeldMost.GetValueOrDefault(g.Key), g.Count() + (inSlots.Contains(g.Key) ? 1 : 0));
         rated = rated.Where(c => SlotsLeft(c.Fate) < 3).ToList();
-        var bi = rated.OrderBy(c => SlotsLeft(c.Fate) == 1 ? Tripled(c) : 0).ThenBy(FateScore).FirstOrDefault(c => SlotsLeft(c.Fate) == 1);
+        var bi = rated.OrderByDescending(c => SlotsLeft(c.Fate) == 1 ? Tripled(c) : 0).ThenByDescending(FateScore).FirstOrDefault(c => SlotsLeft(c.Fate) == 1);
         var brd2 = rated.OrderByDescending(c => SlotsLeft(c.Fate) == 2 ? Tripled(c) : 0).ThenByDescending(FateScore).FirstOrDefault(c => SlotsLeft(c.Fate) == 2);
 
         var pForce = Best(rated.Where(c => SlotsLeft(c.Fate) == 0).ToList(), free, false);

@@ -74,7 +74,7 @@ internal sealed class Feed : IDisposable
             {
                 try { File.Delete(file); changed = true; } catch (IOException) { } catch (UnauthorizedAccessException) { }
             }
-            byte[] mine = File.Exists(wanted) ? File.ReadAllBytes(wanted) : [];
+            byte[] mine = File.Exists(wanted) ? Encoding.UTF8.GetBytes(File.ReadLines(wanted).FirstOrDefault() + "\n") : [];   // the file's first line is its day
             if (Sha(mine) == Sha(day)) { return changed; }
             try
             {

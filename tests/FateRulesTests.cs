@@ -60,6 +60,9 @@ public sealed class FateRulesTests : IDisposable
         (marks, summary, _) = FateRules.Marks(cards, freeSlots: 0);
         Assert.Equal(("Confirm", 480), (Assert.Single(marks).Label, marks[0].X));
         Assert.Contains("slots full", summary);
+
+        cards.AddRange([Card("Savage", "slot", 500, "Generic"), Card("Sanguine", "slot", 600, "UniqueJewel")]);
+        Assert.Equal(200, Assert.Single(FateRules.Marks(cards).Item1, m => m.Label == "Place").X);   // both fates one copy short
     }
 
     [Fact]

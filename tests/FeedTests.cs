@@ -39,7 +39,7 @@ public sealed class FeedTests : IDisposable
             string path = context.Request.Url!.AbsolutePath;
             asked.Enqueue(path);
             context.Response.StatusCode = status;
-            await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(path.EndsWith(".json") ? "{\"2026-12-11\": 1}" : "2026-12-11\n"));
+            await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(path.EndsWith(".json") ? "{\"2026-12-11\": 1}" : "2026-12-11\nrank 1\n"));
             context.Response.Close();
         }
     }
@@ -59,7 +59,7 @@ public sealed class FeedTests : IDisposable
         File.WriteAllText(Path.Combine(daily, "old.txt"), "");
         Assert.True(await feed.GetDays(wanted));
         Assert.Equal(["standings.txt"], Directory.GetFiles(daily).Select(Path.GetFileName));
-        Assert.Equal("2026-12-11\n", File.ReadAllText(wanted));
+        Assert.Equal("2026-12-11\nrank 1\n", File.ReadAllText(wanted));
 
         Assert.False(await feed.GetDays(wanted));   // current: only date.json is asked for
         Assert.Equal(["/api/daily/date.json", "/api/daily/standings.txt", "/api/daily/date.json"], asked);
