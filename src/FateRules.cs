@@ -288,7 +288,6 @@ static class FateRules
         Try(new List<FateCard>());
         return best;
     }
-    #region solve1
     public static (List<FateMark>, string, bool) Marks(List<FateCard> seen, int openSlots = -1, int freeSlots = -1)
     {
         if (openSlots > Slots) Slots = openSlots;
@@ -367,8 +366,6 @@ static class FateRules
                 + (inSlots.Count > 0 ? "; in slots: " + string.Join(", ", inSlots) : "");
         return (marks, view, open);
     }
-
-    #endregion
     internal static string CardTooltip(FateCard c) =>
         string.Join("\n", c.Rewards.Select((r, i) => FateWord(r) + (IsCombo(c, i) ? " (set)"
             : r.StartsWith("Unique", StringComparison.Ordinal) && r != "UniqueAuguryItem" ? ", hover: valuable?" : "")))
