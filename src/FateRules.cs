@@ -291,11 +291,11 @@ static class FateRules
     public static (List<FateMark>, string, bool) Marks(List<FateCard> seen, int openSlots = -1, int freeSlots = -1)
     {
         if (openSlots > Slots) Slots = openSlots;
-        var sve = Sorted(seen);
-        var choice = sve.Where(c => c.Row == "choice").ToList();
-        var held = sve.Where(c => c.Row is "hand" or "bosshand").ToList();
+        var sorted = Sorted(seen);
+        var choice = sorted.Where(c => c.Row == "choice").ToList();
+        var held = sorted.Where(c => c.Row is "hand" or "bosshand").ToList();
         bool open = choice.Count >= 2;
-        var rated = open ? choice : sve.Where(c => c.Row == "bosshand").ToList();
+        var rated = open ? choice : sorted.Where(c => c.Row == "bosshand").ToList();
         if (rated.Count == 0) return (new(), "", open);
         string TagFor(FateCard c)
         {
@@ -317,17 +317,17 @@ static class FateRules
             int now = Best(held, Slots, true).Item2;
             int GainFor(FateCard c) => Best([.. held, c], Slots, true).Item2 - now;
             int ValueOf(FateCard c) => Math.Max(FateScore(c), GainFor(c));
-            var brd = rated.OrderByDescending(GainFor).ThenByDescending(FateScore).ThenByDescending(Plain)
+            var best = rated.OrderByDescending(GainFor).ThenByDescending(FateScore).ThenByDescending(Plain)
                 .ThenByDescending(c => c.Rewards.Select((r, i) => Worth(r, IsCombo(c, i))).DefaultIfEmpty(0).Max()).First();
-            bool IsTiedWithBest(FateCard c) => GainFor(c) == GainFor(brd) && FateScore(c) == FateScore(brd);
+            bool IsTiedWithBest(FateCard c) => GainFor(c) == GainFor(best) && FateScore(c) == FateScore(best);
             int TierFor(FateCard c, string tag) => Math.Max(Stars(ValueOf(c)) >= 4 ? 2 : Stars(ValueOf(c)) == 3 ? 1 : 0,
                 tag.Length > 0 ? GainFor(c) >= 9 ? 2 : 1 : 0);
             bool tied = rated.Count(IsTiedWithBest) > 1;
-            var ha = rated.Select(c => { var tag = TagFor(c); return new FateMark(c.X, c.Y, CardTooltip(c), ValueOf(c), Sample(c) ? "Sample" : ReferenceEquals(c, brd) ? "Pick" : "") { Tag = tag, Tier = TierFor(c, tag) }; }).ToList();
-            return (ha, string.Join(" | ", rated.Select(c => $"{CardHeadline(c)} {FateScore(c)} adds {GainFor(c)}")) + $" -> {brd.Fate}{(tied ? " (tie)" : "")}; slots {Slots}" + (held.Count > 0
+            var choiceMarks = rated.Select(c => { var tag = TagFor(c); return new FateMark(c.X, c.Y, CardTooltip(c), ValueOf(c), Sample(c) ? "Sample" : ReferenceEquals(c, best) ? "Pick" : "") { Tag = tag, Tier = TierFor(c, tag) }; }).ToList();
+            return (choiceMarks, string.Join(" | ", rated.Select(c => $"{CardHeadline(c)} {FateScore(c)} adds {GainFor(c)}")) + $" -> {best.Fate}{(tied ? " (tie)" : "")}; slots {Slots}" + (held.Count > 0
                     ? "; held: " + string.Join(", ", held.Select(CardHeadline)) : ""), open);
         }
-        var inSlots = sve.Where(c => c.Row == "slot").Select(c => c.Fate).ToHashSet();
+        var inSlots = sorted.Where(c => c.Row == "slot").Select(c => c.Fate).ToHashSet();
         int Tripled(FateCard c) => Plain(c) * 3 + c.Rewards.Select((r, i) => IsCombo(c, i) ? Worth(r, true) * (3 / Need(c, i)) : 0).Sum();
         int SlotsLeft(string fate)
         {
@@ -338,12 +338,12 @@ static class FateRules
         foreach (var g in rated.GroupBy(c => c.Fate))
             BossHeldMost[g.Key] = Math.Max(BossHeldMost.GetValueOrDefault(g.Key), g.Count() + (inSlots.Contains(g.Key) ? 1 : 0));
         rated = rated.Where(c => SlotsLeft(c.Fate) < 3).ToList();
-        var bi = rated.OrderByDescending(c => SlotsLeft(c.Fate) == 1 ? Tripled(c) : 0).ThenByDescending(FateScore).FirstOrDefault(c => SlotsLeft(c.Fate) == 1);
-        var brd2 = rated.OrderByDescending(c => SlotsLeft(c.Fate) == 2 ? Tripled(c) : 0).ThenByDescending(FateScore).FirstOrDefault(c => SlotsLeft(c.Fate) == 2);
+        var oneLeft = rated.OrderByDescending(c => SlotsLeft(c.Fate) == 1 ? Tripled(c) : 0).ThenByDescending(FateScore).FirstOrDefault(c => SlotsLeft(c.Fate) == 1);
+        var twoLeft = rated.OrderByDescending(c => SlotsLeft(c.Fate) == 2 ? Tripled(c) : 0).ThenByDescending(FateScore).FirstOrDefault(c => SlotsLeft(c.Fate) == 2);
 
-        var pForce = Best(rated.Where(c => SlotsLeft(c.Fate) == 0).ToList(), free, false);
-        var place = bi != null ? new List<FateCard>() { bi }
-            : (brd2 != null && Tripled(brd2) >= pForce.Item2 ? new() { brd2 } : pForce.Item1);
+        var newBest = Best(rated.Where(c => SlotsLeft(c.Fate) == 0).ToList(), free, false);
+        var place = oneLeft != null ? new List<FateCard>() { oneLeft }
+            : (twoLeft != null && Tripled(twoLeft) >= newBest.Item2 ? new() { twoLeft } : newBest.Item1);
 
         if (free <= 0 || (place.Count == 0 && inSlots.Count > 0))
         {
