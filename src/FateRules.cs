@@ -245,9 +245,9 @@ static class FateRules
         if (placed.GroupBy(c => c.Fate).Any(g => g.Count() > 3)) return int.MinValue / 2;
         int w = 0;
         var beads = new Dictionary<string, int>();
-        var bfate = new Dictionary<string, int>();
-        var orig = placed.GroupBy(c => c.Fate).ToList();
-        foreach (var g in orig)
+        var beadNeed = new Dictionary<string, int>();
+        var byFate = placed.GroupBy(c => c.Fate).ToList();
+        foreach (var g in byFate)
         {
             bool held2 = g.Count() >= 2;
             foreach (var c in g.Where((_, k) => k != 1))
@@ -257,32 +257,32 @@ static class FateRules
                     if (IsCombo(c, i))
                     {
                         beads[c.Rewards[i]] = beads.GetValueOrDefault(c.Rewards[i]) + (held2 ? 3 : 1);
-                        bfate[c.Rewards[i]] = Math.Max(bfate.GetValueOrDefault(c.Rewards[i], 2), Need(c, i));
+                        beadNeed[c.Rewards[i]] = Math.Max(beadNeed.GetValueOrDefault(c.Rewards[i], 2), Need(c, i));
                     }
             }
         }
         foreach (var (r, k) in beads)
-            w += k >= bfate[r] ? Worth(r, true) * (k / bfate[r])
-               : open && bfate[r] <= Slots ? Worth(r, true) / 2 : 0;
-        return w + (orig.Count >= 3 ? 6 : 0); // three different fates earn a bonus
+            w += k >= beadNeed[r] ? Worth(r, true) * (k / beadNeed[r])
+               : open && beadNeed[r] <= Slots ? Worth(r, true) / 2 : 0;
+        return w + (byFate.Count >= 3 ? 6 : 0); // three different fates earn a bonus
     }
     /// <summary>The richest choice of at most <paramref name="slots"/> cards - on a tie the one
     /// with fewer cards.</summary>
     private static (List<FateCard>, int) Best(List<FateCard> cards, int slots, bool open)
     {
         (List<FateCard>, int) best = (new List<FateCard>(), 0);
-        void Try(List<FateCard> so)
+        void Try(List<FateCard> chosen)
         {
-            int w = Worth(so, open);
-            if (w > best.Item2 || w == best.Item2 && so.Count < best.Item1.Count)
-                best = (so.ToList(), w);
-            if (so.Count >= slots) return;
+            int w = Worth(chosen, open);
+            if (w > best.Item2 || w == best.Item2 && chosen.Count < best.Item1.Count)
+                best = (chosen.ToList(), w);
+            if (chosen.Count >= slots) return;
             foreach (var c in cards)
-                if (!so.Contains(c))
+                if (!chosen.Contains(c))
                 {
-                    so.Add(c);
-                    Try(so);
-                    so.RemoveAt(so.Count - 1);
+                    chosen.Add(c);
+                    Try(chosen);
+                    chosen.RemoveAt(chosen.Count - 1);
                 }
         }
         Try(new List<FateCard>());
