@@ -150,7 +150,6 @@ static class FateRules
     };
     public static int Base(string reward, bool set)
     {
-        bool k = InMaps;
         if (Trade)
             return reward switch
             {
@@ -158,8 +157,8 @@ static class FateRules
                 "Currency" => set ? 8 : 2,
                 "UniqueJewel" => 7,
                 "UniqueJewellery" or "UniqueWeapon" or "UniqueArmour" => set ? 6 : 2,
-                "IncreasedRarityAffectedMonster" => k ? (set ? 3 : 1) : (set ? 5 : 3),
-                "Viscera" => k ? 3 : 2,
+                "IncreasedRarityAffectedMonster" => InMaps ? (set ? 3 : 1) : (set ? 5 : 3),
+                "Viscera" => InMaps ? 3 : 2,
                 "UniqueFlask" => 4,
                 "Divination" => 3,
                 "Transformative" => 3, // catalysts, deafening essences, fossils
@@ -170,17 +169,17 @@ static class FateRules
         return reward switch
         {
             "ExceptionalGems" => 9,
-            "Viscera" => k ? 8 : 9,
-            "Currency" => set ? 8 : (k ? 3 : 6),
+            "Viscera" => InMaps ? 8 : 9,
+            "Currency" => set ? 8 : (InMaps ? 3 : 6),
             "UniqueJewel" => 7,
-            "UniqueJewellery" or "UniqueWeapon" or "UniqueArmour" => set ? 7 : (k ? 4 : 6),
-            "IncreasedRarityAffectedMonster" => k ? (set ? 3 : 1) : (set ? 6 : 3),
-            "UniqueAuguryItem" => k ? 4 : 6,
+            "UniqueJewellery" or "UniqueWeapon" or "UniqueArmour" => set ? 7 : (InMaps ? 4 : 6),
+            "IncreasedRarityAffectedMonster" => InMaps ? (set ? 3 : 1) : (set ? 6 : 3),
+            "UniqueAuguryItem" => InMaps ? 4 : 6,
             "Transformative" => 5,
             "UniqueFlask" => 5,
-            "Threads" => k ? 5 : 2,
+            "Threads" => InMaps ? 5 : 2,
             "Gems" => set ? 5 : 4,
-            "Gold" => k ? 3 : 6,
+            "Gold" => InMaps ? 3 : 6,
             "Divination" => 4,
             "Maps" => 3,
             "Generic" => 3,
